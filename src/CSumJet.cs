@@ -79,6 +79,7 @@ namespace CydaTix {
 			
 			try {
 				Cn.Open();
+				cmd = Cn.CreateCommand();
 				return(1);
 			} catch {
 				gErrorCode=1;
@@ -1374,6 +1375,7 @@ namespace CydaTix {
                     pCond = "";
                     cmd.CommandText = "select c.Cond from  rptconddesc c   where  c.ItemId='" + pTypeId + "'";
                     mAdapter.SelectCommand = cmd;
+                    mDataSet2.Clear();
                     mAdapter.Fill(mDataSet2, "RptTypeDesc2");
                     foreach (DataRow mRow2 in mDataSet2.Tables["RptTypeDesc2"].Rows)
                     {
@@ -1450,6 +1452,7 @@ namespace CydaTix {
                     pCond = "";
                     cmd.CommandText = "select c.Cond from  rptconddesc c   where  c.ItemId='" + pTypeId + "'";
                     mAdapter.SelectCommand = cmd;
+                    mDataSet2.Clear();
                     mAdapter.Fill(mDataSet2, "RptTypeDesc2");
                     foreach (DataRow mRow2 in mDataSet2.Tables["RptTypeDesc2"].Rows)
                     {
@@ -2408,8 +2411,11 @@ namespace CydaTix {
                             }
                         }
                     }
+                    pCmd = pCmd + " where RptNo=?";
                     cmd.CommandText = pCmd;
+                    cmd.Parameters.AddWithValue("@RptNo", RptNo);
                     cmd.ExecuteNonQuery();
+                    cmd.Parameters.Clear();
                 }
                 return 1;
             }
