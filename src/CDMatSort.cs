@@ -123,14 +123,13 @@ namespace CydaTix
 				// With no name, code or spec there is nothing to match on.
 				if (nCount==0) return null;
 
-				// A cached material matches only when every given criterion equals its value.
-				// Indexing a missing key returns null and ToString then throws, which the catch
-				// turns into null.
+				// A cached material matches only when every given criterion equals its value; a
+				// criterion that is not one of the category's fields reads as null and does not match.
 				foreach(CDMat mats in mMaterialList)
 				{
 					is_exist = 0;
-					if (strMatName != "" && strMatName == mats.mAttribList["MatName"].ToString()) is_exist++;
-					if (strMatCode != "" && strMatCode == mats.mAttribList["MatCode"].ToString()) is_exist++;
+					if (strMatName != "" && strMatName == (string)mats.mAttribList["MatName"]) is_exist++;
+					if (strMatCode != "" && strMatCode == (string)mats.mAttribList["MatCode"]) is_exist++;
 					if (Spec1_str != "" && Spec1_str == mats.mAttribList["Spec1"].ToString()) is_exist++;
 					if (Spec2_str != "" && Spec2_str == mats.mAttribList["Spec2"].ToString()) is_exist++;
 					if (Spec3_str != "" && Spec3_str == mats.mAttribList["Spec3"].ToString()) is_exist++;

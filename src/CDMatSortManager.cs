@@ -134,6 +134,7 @@ namespace CydaTix
 					if(nRows==1)
 					{
 						item=new CDMatSort();
+						item.Cn=Cn;
 				
 						item.SortID=SortID;
 						item.SortName=SortName;
@@ -227,6 +228,7 @@ namespace CydaTix
 					if(nRows==1)
 					{
 						item=new CDMatSort();
+						item.Cn=Cn;
 				
 						item.SortID=SortID;
 						item.SortName=SortName;
@@ -321,6 +323,7 @@ namespace CydaTix
 					if(nRows==1)
 					{
 						item=new CDMatSort();
+						item.Cn=Cn;
 				
 						item.SortID=SortID;
 						item.SortName=SortName;
