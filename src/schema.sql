@@ -25,7 +25,7 @@ CREATE TABLE Material (MatID TEXT, SortID TEXT, MatName TEXT, MatCode TEXT, Spec
 
 CREATE TABLE ItemDesc (PaperId TEXT, Code TEXT, Name TEXT);
 CREATE TABLE ItemFile (ItemId TEXT);
-CREATE TABLE Operation (PartID TEXT);
+CREATE TABLE Operation (PartID TEXT, GxName TEXT);
 CREATE TABLE ProcessPlan (PartID TEXT);
 CREATE TABLE PartPrice (ItemId TEXT, Code TEXT, Name TEXT, Spec TEXT);
 CREATE TABLE MatDetl (PartID TEXT, MatID TEXT);
