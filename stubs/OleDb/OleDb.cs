@@ -108,14 +108,13 @@ namespace System.Data.OleDb
 		}
 	}
 
+	// Jet binds parameters by position, so the name goes unused.
 	public class OleDbParameter
 	{
-		public string ParameterName;
 		public object Value;
 
 		public OleDbParameter(string name, object value)
 		{
-			ParameterName = name;
 			Value = value;
 		}
 	}
