@@ -152,9 +152,6 @@ namespace CydaTix
 						item.RationIndex=RationIndex;
 						item.AreaIndex=AreaIndex;
 												
-						// The category is cached before its fields are loaded, so a failure below
-						// leaves a cached category with no or partial fields.
-						mMatSorts.Add(item);
 						
 						MyCom.Parameters.Clear();
 						// FldMap rows are keyed by DescName holding the sort ID; fields keep
@@ -177,12 +174,14 @@ namespace CydaTix
 								|| Fld.FldName == "Size3")
 							{
 								// Split rules are loaded only for the Spec and Size fields that
-								// GetMaterail splits; a load failure is ignored.
-								GetAttribSplitInfo(SortID, Fld.FldName, Fld);
+								// GetMaterail splits; a load failure gives null.
+								if(GetAttribSplitInfo(SortID, Fld.FldName, Fld)==0) return null;
 							}
 
 							item.mMatSortAttribs.Add(Fld);
 						}
+						// The category is cached once its fields and their split rules are loaded.
+						mMatSorts.Add(item);
 						return item;
 					}
 					else
@@ -246,7 +245,6 @@ namespace CydaTix
 						item.RationIndex=RationIndex;
 						item.AreaIndex=AreaIndex;
 												
-						mMatSorts.Add(item);
 						
 						MyCom.Parameters.Clear();
 						MyCom.CommandText=  "select distinct  TabName,FldName,MapName,Type ,OrderNo  from FldMap  where DescName=?  ORDER BY OrderNo";
@@ -263,10 +261,11 @@ namespace CydaTix
 							if(Fld.FldName == "Spec1" || Fld.FldName == "Spec2" || Fld.FldName == "Spec3" || Fld.FldName == "Spec4"
 								|| Fld.FldName == "Spec5" || Fld.FldName == "Spec6" || Fld.FldName == "Size1" || Fld.FldName == "Size2"
 								|| Fld.FldName == "Size3"){
-								GetAttribSplitInfo(SortID, Fld.FldName, Fld);
+								if(GetAttribSplitInfo(SortID, Fld.FldName, Fld)==0) return null;
 							}
 							item.mMatSortAttribs.Add(Fld);
 						}
+						mMatSorts.Add(item);
 						return item;
 					}
 					else
@@ -341,7 +340,6 @@ namespace CydaTix
 						item.RationIndex=RationIndex;
 						item.AreaIndex=AreaIndex;
 												
-						mMatSorts.Add(item);
 						
 						MyCom.Parameters.Clear();
 						MyCom.CommandText=  "select distinct  TabName,FldName,MapName,Type ,OrderNo  from FldMap  where DescName=? ORDER BY OrderNo";
@@ -358,10 +356,11 @@ namespace CydaTix
 							if(Fld.FldName == "Spec1" || Fld.FldName == "Spec2" || Fld.FldName == "Spec3" || Fld.FldName == "Spec4"
 								|| Fld.FldName == "Spec5" || Fld.FldName == "Spec6" || Fld.FldName == "Size1" || Fld.FldName == "Size2"
 								|| Fld.FldName == "Size3"){
-								GetAttribSplitInfo(SortID, Fld.FldName, Fld);
+								if(GetAttribSplitInfo(SortID, Fld.FldName, Fld)==0) return null;
 							}
 							item.mMatSortAttribs.Add(Fld);
 						}
+						mMatSorts.Add(item);
 						return item;
 					}
 					else

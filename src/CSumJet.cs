@@ -241,7 +241,7 @@ namespace CydaTix {
                 foreach (DataRow mRow in mDataSet.Tables["CadBom"].Rows)
                 {
                     ChildId = mRow["ChildId"].ToString();
-                    if (pKey.IndexOf(ChildId) >= 0)
+                    if (("\\" + pKey + "\\").IndexOf("\\" + ChildId + "\\") >= 0)
                     {
                         return 0;
                     }
@@ -1036,9 +1036,9 @@ namespace CydaTix {
                 m_sRptFromByComponent = RptFrom;
                 m_sRptGroupFldsByComponent = RptGroupFlds;
 
-                if (nExistCadInfo == 1)
+                if (nExistCadInfo == 1 || m_nExistSumByComponent == 1)
                 {
-                    if (ItemReportFlds.IndexOf("ItemDetl.Code") >= 0 || ItemReportFlds.IndexOf("ItemDetl.Name") >= 0 ||
+                    if (m_nExistSumByComponent == 1 || ItemReportFlds.IndexOf("ItemDetl.Code") >= 0 || ItemReportFlds.IndexOf("ItemDetl.Name") >= 0 ||
                     ItemReportFlds.IndexOf("ItemRegu.PartCode") >= 0 || ItemReportFlds.IndexOf("ItemRegu.PartName") >= 0 ||
                     ItemReportFlds.IndexOf("ItemDesc.Code") >= 0 || ItemReportFlds.IndexOf("ItemDesc.Name") >= 0)
                     {
@@ -1281,7 +1281,7 @@ namespace CydaTix {
                 SumHeadValueQuery(PaperId,RptNo);
                 FillReportMergeData(PaperId,RptNo,DescTab);
 
-                return 1;
+                return (gErrorCode == 0) ? 1 : 0;
             }
             catch
             {
@@ -2529,7 +2529,7 @@ namespace CydaTix {
                             pCmd = pCmd + "'" + mRow[cFldObj.FldName].ToString().Replace("'", "''") + "'";
                         }
 
-                        pCmd = pCmd + "  where RptNo='" + RptNo + "' and " + pPost;
+                        pCmd = LinkStringByLinker(pCmd + "  where RptNo='" + RptNo + "'", pPost, " and ");
                         cmd.CommandText = pCmd;
                         cmd.ExecuteNonQuery();
                     }

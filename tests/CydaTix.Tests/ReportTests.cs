@@ -7,7 +7,8 @@ namespace CydaTix.Tests
 {
 	public class ReportTests
 	{
-		const string SecondProduct = "INSERT INTO ItemDetl (ItemId, ChildId, Code, Name, Qnty, ItemType) VALUES ('0', 'P2', 'P-002', 'Gear motor', 1, 1), ('P2', 'B1', 'B-01', 'Bolt M8', 6, 3);";
+		// A product whose id holds its part's id B1.
+		const string SecondProduct = "INSERT INTO ItemDetl (ItemId, ChildId, Code, Name, Qnty, ItemType) VALUES ('0', 'PB1', 'P-002', 'Gear motor', 1, 1), ('PB1', 'B1', 'B-01', 'Bolt M8', 6, 3);";
 
 		[Fact]
 		public void SumReportListsTotalsHeaderAndNumberAndExportsThem()
@@ -75,11 +76,11 @@ namespace CydaTix.Tests
 			string db = TestDb.Create(SecondProduct);
 			CSumJet jet = TestDb.Connect(db);
 
+			Assert.Equal(1, jet.SumReport("PB1", "R1"));
 			Assert.Equal(1, jet.SumReport("P1", "R1"));
-			Assert.Equal(1, jet.SumReport("P2", "R1"));
-			Assert.Equal(1, jet.SumReport("P1", "R1"));
-			Assert.Equal(new[] { "1000000000000001|P-001", "1000000000000002|P-002" }, TestDb.Rows(db, "select RptNo, ProdCode from R1Head order by RptNo"));
-			Assert.Equal(new[] { "1000000000000001|4", "1000000000000002|2" }, TestDb.Rows(db, "select RptNo, count(*) from R1Detl group by RptNo"));
+			Assert.Equal(1, jet.SumReport("PB1", "R1"));
+			Assert.Equal(new[] { "1000000000000001|P-002", "1000000000000002|P-001" }, TestDb.Rows(db, "select RptNo, ProdCode from R1Head order by RptNo"));
+			Assert.Equal(new[] { "1000000000000001|2", "1000000000000002|4" }, TestDb.Rows(db, "select RptNo, count(*) from R1Detl group by RptNo"));
 		}
 
 		const string Detail = "select RowNo, SerialNo, SRowNo, PaperId, PartCode, Qnty from R1Detl order by RowNo";
@@ -163,9 +164,9 @@ namespace CydaTix.Tests
 		}
 
 		// Weight and twice the weight, each summed up the bill of materials from the components.
-		static CSumJet ComponentSums(out string db)
+		static CSumJet ComponentSums(out string db, string rows = "")
 		{
-			db = TestDb.Create(@"
+			db = TestDb.Create(rows + @"
 				INSERT INTO RptFld (RptId, FldId, TFlag, FldName, Expression, QType, PType, OutCol, Type, OrderFld, GroupFld, SortOrder, DispName) VALUES
 					('R1', 'F5', 1, 'Wt', 'ItemDetl.Weight', 1, 0, 1, 2, 10001, 0, 0, '1'), ('R1', 'F6', 1, 'Wt2', 'ItemDetl.Weight*2', 1, 0, 1, 2, 10002, 0, 0, '1');
 				ALTER TABLE R1Detl ADD COLUMN Wt REAL;
@@ -182,6 +183,11 @@ namespace CydaTix.Tests
 			ComponentSums(out db);
 			Assert.Equal(new[] { "A-01|7.3|14.6", "B-01|0.1|0.2", "C-01|2|4", "P-001|15|30" },
 				TestDb.Rows(db, "select PartCode, round(Wt, 6), round(Wt2, 6) from R1Detl order by RowNo"));
+
+			// With no code or name field each part still gets its row.
+			ComponentSums(out db, "DELETE FROM RptFld WHERE FldId IN ('F1', 'F2');");
+			Assert.Equal(new[] { "A1|2|7.3", "B1|10|0.1", "C1|2|2", "P1|1|15" },
+				TestDb.Rows(db, "select PaperId, Qnty, round(Wt, 6) from R1Detl order by PaperId"));
 		}
 
 		[Fact]
@@ -222,7 +228,7 @@ namespace CydaTix.Tests
 			string db = TestDb.Create(SecondProduct);
 			CSumJet jet = TestDb.Connect(db);
 			Assert.Equal(1, jet.SumReport("P1", "R1"));
-			Assert.Equal(1, jet.SumReport("P2", "R1"));
+			Assert.Equal(1, jet.SumReport("PB1", "R1"));
 
 			Assert.Equal(0, jet.ClearNewFlag("1000000000000001", "", "R1Detl"));
 			Assert.Equal(1, jet.ClearNewFlag("1000000000000001", "R1Head", "R1Detl"));
