@@ -58,15 +58,16 @@ namespace CydaTix.Tests
 					('R2', 'G1', 1, 'PartCode', 'ItemDetl.Code', 1, 0, 1, 0, 20, 1, 0, 0);
 				INSERT INTO RptFrom VALUES ('R2', 'G1', 1, 'ItemDetl');
 				INSERT INTO RptSortDisp VALUES ('R2', 0, 1, 'G1', 2, '');
-				INSERT INTO RptTypeDesc VALUES ('R2', 'T1', 'Assemblies'), ('R2', 'T2', 'Parts');
-				INSERT INTO RptTypeRela VALUES ('0', 'T1', 1), ('0', 'T2', 2);
-				INSERT INTO RptCondDesc (ItemId, Cond) VALUES ('T1', 'ItemDetl.ItemType<>3'), ('T2', 'ItemDetl.ItemType=3');
+				INSERT INTO RptTypeDesc VALUES ('R2', 'T1', 'Assemblies'), ('R2', 'T2', 'Parts'), ('R2', 'T21', 'Covers'), ('R2', 'T22', 'Bolts');
+				INSERT INTO RptTypeRela VALUES ('0', 'T1', 1), ('0', 'T2', 2), ('T2', 'T21', 1), ('T2', 'T22', 2);
+				INSERT INTO RptCondDesc (ItemId, Cond) VALUES ('T1', 'ItemDetl.ItemType<>3'), ('T2', 'ItemDetl.ItemType=3'),
+					('T21', 'ItemDetl.Code=''C-01'''), ('T22', 'ItemDetl.Code=''B-01''');
 				CREATE TABLE R2Head (RptNo TEXT, NewFlag INTEGER);
 				CREATE TABLE R2Detl (RptNo TEXT, RowNo INTEGER, SerialNo TEXT, SRowNo INTEGER, PaperId TEXT, TypeId TEXT, NewFlag INTEGER, PartCode TEXT);");
 			CSumJet jet = TestDb.Connect(db);
 
 			Assert.Equal(1, jet.SumReport("P1", "R2"));
-			Assert.Equal(new[] { "|-1|Assemblies", "1|0|A-01", "2|0|P-001", "|-1|Parts", "1|0|B-01", "2|0|C-01" },
+			Assert.Equal(new[] { "|-1|Assemblies", "1|0|A-01", "2|0|P-001", "|-1|Parts", "1|0|C-01", "2|0|B-01" },
 				TestDb.Rows(db, "select SerialNo, SRowNo, PartCode from R2Detl order by RowNo"));
 		}
 
