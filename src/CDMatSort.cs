@@ -38,7 +38,7 @@ namespace CydaTix
 			out string Size1,out string Size2,out string Size3)
 		{
 			OleDbCommand	MyCom;
-			OleDbDataAdapter	MyCommand=new OleDbDataAdapter();
+			OleDbDataAdapter	MyAdapter=new OleDbDataAdapter();
 			DataSet		MyDataSet=new DataSet();
 			int nRows=0;
 			CDMat   material;
@@ -218,8 +218,8 @@ namespace CydaTix
 				material = new CDMat();
 				
 				MyCom.CommandText=szSql;
-				MyCommand.SelectCommand =MyCom;
-				MyCommand.Fill(MyDataSet,"TempTab");
+				MyAdapter.SelectCommand =MyCom;
+				MyAdapter.Fill(MyDataSet,"TempTab");
 				foreach(DataRow dr in MyDataSet.Tables["TempTab"].Rows)
 				{
 					nRows++;

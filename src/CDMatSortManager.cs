@@ -25,7 +25,7 @@ namespace CydaTix
 			CDFldSplit item;
 			
 			OleDbCommand MyCom;
-			OleDbDataAdapter MyCommand=new OleDbDataAdapter();
+			OleDbDataAdapter MyAdapter=new OleDbDataAdapter();
 			DataSet MyDataSet=new DataSet();
 
 			try
@@ -34,8 +34,8 @@ namespace CydaTix
 				MyCom.CommandText = "select *  from FldSplit where SortID=? and FldId=?  order by OrderNo ";
 				MyCom.Parameters.Add(new OleDbParameter("SortID",SortID));
 				MyCom.Parameters.Add(new OleDbParameter("FldId",AttribName));
-				MyCommand.SelectCommand = MyCom;
-				MyCommand.Fill(MyDataSet,"FldSplit");
+				MyAdapter.SelectCommand = MyCom;
+				MyAdapter.Fill(MyDataSet,"FldSplit");
 				foreach(DataRow dr in MyDataSet.Tables["FldSplit"].Rows)
 				{
 					item=new CDFldSplit();
@@ -67,7 +67,7 @@ namespace CydaTix
 		public CDMatSort GetMatSort(string strSortName,string strSortSign,string strMatName, string strMatCode)
 		{
 			OleDbCommand	MyCom;
-			OleDbDataAdapter	MyCommand=new OleDbDataAdapter();
+			OleDbDataAdapter	MyAdapter=new OleDbDataAdapter();
 			DataSet		MyDataSet=new DataSet();
 			int			nRows=0;
 			CDMatSort   item;
@@ -102,10 +102,10 @@ namespace CydaTix
 					nRows=0;		
 					MyCom.CommandText= "select * from MatSort  where SortName=?";
 					MyCom.Parameters.Add(new OleDbParameter("SortName",strSortName));
-					MyCommand.SelectCommand =MyCom;
+					MyAdapter.SelectCommand =MyCom;
 					// A category must match exactly one row; more than one gives null and nothing
 					// is cached.
-					MyCommand.Fill(MyDataSet,"TempTab");
+					MyAdapter.Fill(MyDataSet,"TempTab");
 					foreach(DataRow dr in MyDataSet.Tables["TempTab"].Rows)
 					{
 						nRows++;
@@ -158,8 +158,8 @@ namespace CydaTix
 						// OrderNo order.
 						MyCom.CommandText=  "select distinct  TabName,FldName,MapName,Type ,OrderNo  from FldMap  where DescName=?  ORDER BY OrderNo";
 						MyCom.Parameters.Add(new OleDbParameter("DescName",SortID));
-						MyCommand.SelectCommand = MyCom;
-						MyCommand.Fill(MyDataSet,"TempTab2");
+						MyAdapter.SelectCommand = MyCom;
+						MyAdapter.Fill(MyDataSet,"TempTab2");
 
 						foreach(DataRow dr in MyDataSet.Tables["TempTab2"].Rows)
 						{
@@ -199,8 +199,8 @@ namespace CydaTix
 					nRows=0;		
 					MyCom.CommandText= "select * from MatSort  where SortSign=?";
 					MyCom.Parameters.Add(new OleDbParameter("SortSign",strSortSign));
-					MyCommand.SelectCommand =MyCom;
-					MyCommand.Fill(MyDataSet,"TempTab");
+					MyAdapter.SelectCommand =MyCom;
+					MyAdapter.Fill(MyDataSet,"TempTab");
 					foreach(DataRow dr in MyDataSet.Tables["TempTab"].Rows)
 					{
 						nRows++;
@@ -249,8 +249,8 @@ namespace CydaTix
 						MyCom.Parameters.Clear();
 						MyCom.CommandText=  "select distinct  TabName,FldName,MapName,Type ,OrderNo  from FldMap  where DescName=?  ORDER BY OrderNo";
 						MyCom.Parameters.Add(new OleDbParameter("DescName",SortID));
-						MyCommand.SelectCommand = MyCom;
-						MyCommand.Fill(MyDataSet,"TempTab2");
+						MyAdapter.SelectCommand = MyCom;
+						MyAdapter.Fill(MyDataSet,"TempTab2");
 						foreach(DataRow dr in MyDataSet.Tables["TempTab2"].Rows)
 						{
 							Fld=new CDItem();							
@@ -292,8 +292,8 @@ namespace CydaTix
 					}
 					
 					MyCom.CommandText= szSql;
-					MyCommand.SelectCommand =MyCom;
-					MyCommand.Fill(MyDataSet,"TempTab");
+					MyAdapter.SelectCommand =MyCom;
+					MyAdapter.Fill(MyDataSet,"TempTab");
 					foreach(DataRow dr in MyDataSet.Tables["TempTab"].Rows)
 					{
 						nRows++;
@@ -344,8 +344,8 @@ namespace CydaTix
 						MyCom.Parameters.Clear();
 						MyCom.CommandText=  "select distinct  TabName,FldName,MapName,Type ,OrderNo  from FldMap  where DescName=? ORDER BY OrderNo";
 						MyCom.Parameters.Add(new OleDbParameter("DescName",SortID));
-						MyCommand.SelectCommand = MyCom;
-						MyCommand.Fill(MyDataSet,"TempTab2");
+						MyAdapter.SelectCommand = MyCom;
+						MyAdapter.Fill(MyDataSet,"TempTab2");
 						foreach(DataRow dr in MyDataSet.Tables["TempTab2"].Rows)
 						{
 							Fld=new CDItem();							
@@ -380,14 +380,14 @@ namespace CydaTix
 		public int GetMatCalExpress()
 		{
 			OleDbCommand	MyCom;
-			OleDbDataAdapter	MyCommand=new OleDbDataAdapter();
+			OleDbDataAdapter	MyAdapter=new OleDbDataAdapter();
 			DataSet		MyDataSet=new DataSet();
 			try
 			{
 				MyCom=Cn.CreateCommand();
 				MyCom.CommandText= "select * from MatSort  where SortID='MAT'";
-				MyCommand.SelectCommand =MyCom;
-				MyCommand.Fill(MyDataSet,"TempTab");
+				MyAdapter.SelectCommand =MyCom;
+				MyAdapter.Fill(MyDataSet,"TempTab");
 				foreach(DataRow dr in MyDataSet.Tables["TempTab"].Rows)
 				{
 					if(!dr.IsNull("RationExpress1")) RationExpress1=dr["RationExpress1"].ToString();

@@ -220,7 +220,7 @@ namespace CydaTix {
             int newNJianHao = 1;
             string sJianHao = "";
             string LayerQnty = "";
-            string ATHAT_CHARACTER = "#";
+            string ChildSPath = "#";
             string nh = "";
 
             OleDbDataReader mChildReader;
@@ -429,10 +429,10 @@ namespace CydaTix {
                     //is a new Record
                     if (m_nIsLayerLayerExpand == 1)
                     {
-                        ATHAT_CHARACTER = sPath + ChildId;
+                        ChildSPath = sPath + ChildId;
                         cmd.CommandText = "Insert Into CadBom(ItemId,ChildId,TolQnty,BomId,ParentCode,ParentName,Weight,TolWeight,SFlag,ParentQnty,nLevel,TolPQnty,JianHao,LayerQnty,SPath,ParentJianHao,ParentNh) " +
                             " VALUES( '" + SqlText(ItemId) + "', '" + SqlText(ChildId) + "'," + TolQnty + ",'" + SqlText(mBomId) +
-                            "','" + ParentCode + "','" + ParentName + "'," + Weight + "," + SumTolWeight + "," + SFlag + "," + ParentQnty + "," + nLevel + "," + TolPQnty + ",'" + sJianHao + "','" + LayerQnty + "','" + SqlText(ATHAT_CHARACTER) + "','" + ParentJianHao + "','" + ParentNh + "')";
+                            "','" + ParentCode + "','" + ParentName + "'," + Weight + "," + SumTolWeight + "," + SFlag + "," + ParentQnty + "," + nLevel + "," + TolPQnty + ",'" + sJianHao + "','" + LayerQnty + "','" + SqlText(ChildSPath) + "','" + ParentJianHao + "','" + ParentNh + "')";
                         cmd.ExecuteNonQuery();
                     }
                     else if (nCount == 0)
@@ -484,7 +484,7 @@ namespace CydaTix {
             string pCmd1 = "";
             string pCmd2 = "";
             int nResult = 0;
-            long length;
+            long NextRptNo;
 
             OleDbDataReader mReader;
             try
@@ -509,8 +509,8 @@ namespace CydaTix {
                     mReader = cmd.ExecuteReader();
                     if (mReader.Read() && (!mReader.IsDBNull(0)))
                     {
-                        length = (long.Parse(mReader.GetString(0)) + 1);
-                        RptNo = length.ToString().Trim();
+                        NextRptNo = (long.Parse(mReader.GetString(0)) + 1);
+                        RptNo = NextRptNo.ToString().Trim();
                     }
                     else
                     {
@@ -719,17 +719,17 @@ namespace CydaTix {
         {
 
             int nQType;
-            int newNJianHao;
-            int expanded;
+            int nOrderFld;
+            int nSortOrder;
 
-            string pChildCmd = "";
+            string pSNoExpression = "";
 
             string pTables = "";
             string FldList = "";
             string pExpression = "";
             string pFldName = "";
             string pConds = "";
-            string pType = "";
+            string pFieldName = "";
             string pCond = "";
             string pDispName = "";
             string pFldId = "";
@@ -915,8 +915,8 @@ namespace CydaTix {
                         sumbycomponent = 0;
                     }
 
-                    newNJianHao = int.Parse(mReader["OrderFld"].ToString());
-                    expanded = int.Parse(mReader["SortOrder"].ToString());
+                    nOrderFld = int.Parse(mReader["OrderFld"].ToString());
+                    nSortOrder = int.Parse(mReader["SortOrder"].ToString());
                     int valueIgnore = int.Parse(mReader["GroupFld"].ToString());
 
                     if (RptType == 8)
@@ -936,15 +936,15 @@ namespace CydaTix {
                     pFldId = mReader["FldId"].ToString();
                     psFldId = LinkStringByLinker(psFldId, "'" + pFldId + "'", ",");
 
-                    pType = "";
+                    pFieldName = "";
                     if (!mReader.IsDBNull(0))
                     {
-                        pType = mReader["FieldName"].ToString();
+                        pFieldName = mReader["FieldName"].ToString();
                     }
                     cFldObj = ContentFlds.Add(pFldId, pExpression, mReader["FldName"].ToString(), int.Parse(mReader["QType"].ToString()),
                         int.Parse(mReader["PType"].ToString()), int.Parse(mReader["OutCol"].ToString()),
                         int.Parse(mReader["Type"].ToString()), int.Parse(mReader["OrderFld"].ToString()), int.Parse(mReader["GroupFld"].ToString()),
-                        int.Parse(mReader["SortOrder"].ToString()), pCond, pExpSep, sumbycomponent, pType);
+                        int.Parse(mReader["SortOrder"].ToString()), pCond, pExpSep, sumbycomponent, pFieldName);
 
                     if (pCond != "")
                     {
@@ -965,21 +965,21 @@ namespace CydaTix {
                     {
                         if (pExpression.IndexOf("R].SerialNo") > 0 && pExpression.EndsWith("R].SerialNo,'')"))
                         {
-                            pChildCmd = pExpression;
-                            pChildCmd = pChildCmd.Replace("R].SerialNo", "R].SNo");
-                            ItemReportFlds = LinkStringByLinker(ItemReportFlds, pChildCmd, ",");
+                            pSNoExpression = pExpression;
+                            pSNoExpression = pSNoExpression.Replace("R].SerialNo", "R].SNo");
+                            ItemReportFlds = LinkStringByLinker(ItemReportFlds, pSNoExpression, ",");
                         }
 
                         ItemReportFlds = LinkStringByLinker(ItemReportFlds, pExpression + " as " + pFldName, ",");
 
                         cFldObj.flag = 1;
 
-                        if (newNJianHao < 10000)
+                        if (nOrderFld < 10000)
                         {
                             if (pExpression.IndexOf("R].SerialNo") > 0 && pExpression.EndsWith("R].SerialNo,'')"))
                             {
-                                RptOrderFlds = LinkStringByLinker(RptOrderFlds, pChildCmd, ",");
-                                if (expanded == 1)
+                                RptOrderFlds = LinkStringByLinker(RptOrderFlds, pSNoExpression, ",");
+                                if (nSortOrder == 1)
                                 {
                                     RptOrderFlds = LinkStringByLinker(RptOrderFlds, "DESC", " ");
                                 }
@@ -990,7 +990,7 @@ namespace CydaTix {
                             else
                             {
                                 RptOrderFlds = LinkStringByLinker(RptOrderFlds, pExpression, ",");
-                                if (expanded == 1)
+                                if (nSortOrder == 1)
                                 {
                                     RptOrderFlds = LinkStringByLinker(RptOrderFlds, "DESC", " ");
                                 }
@@ -1001,7 +1001,7 @@ namespace CydaTix {
                         {
                             if (pExpression.IndexOf("R].SerialNo") > 0 && pExpression.EndsWith("R].SerialNo,'')"))
                             {
-                                RptGroupFlds = LinkStringByLinker(RptGroupFlds, pChildCmd, ",");
+                                RptGroupFlds = LinkStringByLinker(RptGroupFlds, pSNoExpression, ",");
                             }
                             RptGroupFlds = LinkStringByLinker(RptGroupFlds, pExpression, ",");
                         }
@@ -1424,7 +1424,7 @@ namespace CydaTix {
             }
             ColTypeName = "";
             int rowReporttypeStart = mRowNo;
-            int rowReportsubtypeEnd;
+            int rowReportsubtypeStart;
 
             try
             {
@@ -1465,7 +1465,7 @@ namespace CydaTix {
                     SubColTypeName = "";
                     InsertSubTypeName(RptNo, pTypeName, TabName);
 
-                    rowReportsubtypeEnd = mRowNo;
+                    rowReportsubtypeStart = mRowNo;
 
                     for (ic = 0; ic < ContentFlds.mCol.Count; ic++)
                     {
@@ -1484,7 +1484,7 @@ namespace CydaTix {
                             cFldObj = (CDItem)ContentFlds.mCol[ic];
                             if (cFldObj.flag != 0 && cFldObj.QType > 100)
                             {
-                                cmd.CommandText = "Update " + TabName + " Set " + cFldObj.FldName + "=" + cFldObj.SGSubValue + " where RptNo='" + RptNo + "' and RowNo=" + rowReportsubtypeEnd;
+                                cmd.CommandText = "Update " + TabName + " Set " + cFldObj.FldName + "=" + cFldObj.SGSubValue + " where RptNo='" + RptNo + "' and RowNo=" + rowReportsubtypeStart;
                                 cmd.ExecuteNonQuery();
                                 cFldObj.SGSubValue = 0;
                             }
@@ -1561,7 +1561,7 @@ namespace CydaTix {
             string pChild = "";
             string pCmd2 = "";
             int nChildNo = 0;
-            int nGroupWeight = 0;
+            int nGroupRowNo = 0;
             int nIsColCond = 0;
             int nComponentFld = 0;
             double pComponentValue = 0;
@@ -1607,7 +1607,7 @@ namespace CydaTix {
                         {
                             if (nChildNo == 1)
                             {
-                                nGroupWeight = 0;
+                                nGroupRowNo = 0;
                                 mNh++;
                                 pChild = mNh.ToString();
                                 if (ISpaceRow == 1)
@@ -1616,7 +1616,7 @@ namespace CydaTix {
                                 }
                                 mRowNo++;
                                 pCmd = "INSERT INTO " + TabName + "( RptNo,RowNo,SerialNo,SRowNo,PaperId,TypeId,NewFlag  ";
-                                pCmd2 = "  VALUES('" + RptNo + "'," + mRowNo + ",'" + pChild + "'," + nGroupWeight + ",'" + ChildIdx + "','" + TypeId + "',1";
+                                pCmd2 = "  VALUES('" + RptNo + "'," + mRowNo + ",'" + pChild + "'," + nGroupRowNo + ",'" + ChildIdx + "','" + TypeId + "',1";
                                 for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                                 {
                                     cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
@@ -1700,7 +1700,7 @@ namespace CydaTix {
                         }
                         else
                         {
-                            nChildNo = nGroupWeight;
+                            nChildNo = nGroupRowNo;
                             pChild = "";
                         }
                         mRowNo++;
@@ -1708,7 +1708,7 @@ namespace CydaTix {
                         pCmd2 = "  VALUES('" + RptNo + "'," + mRowNo + ",'" + pChild + "'," + nChildNo + ",'" + ChildId + "','" + TypeId + "',1";
                         if ((ChildIdx != ChildId) || (RptType == 12))
                         {
-                            nGroupWeight = mRowNo;
+                            nGroupRowNo = mRowNo;
                             nIsColCond = 0;
                             nComponentFld = 0;
                             nContentFlds = 0;
@@ -1894,7 +1894,7 @@ namespace CydaTix {
                 } //end foreach
                 if (RptType == 8 && nChildNo == 1)
                 {
-                    nGroupWeight = 0;
+                    nGroupRowNo = 0;
                     mNh++;
                     pChild = mNh.ToString();
                     if (ISpaceRow == 1)
@@ -1903,7 +1903,7 @@ namespace CydaTix {
                     }
                     mRowNo++;
                     pCmd = "INSERT INTO " + TabName + "( RptNo,RowNo,SerialNo,SRowNo,PaperId ,TypeId ";
-                    pCmd2 = "  VALUES('" + RptNo + "'," + mRowNo + ",'" + pChild + "'," + nGroupWeight + ",'" + ChildIdx + "','" + TypeId + "'";
+                    pCmd2 = "  VALUES('" + RptNo + "'," + mRowNo + ",'" + pChild + "'," + nGroupRowNo + ",'" + ChildIdx + "','" + TypeId + "'";
                     for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                     {
                         cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
@@ -2277,17 +2277,17 @@ namespace CydaTix {
 
         int SumHeadValueQuery(string PaperId, string RptNo)
         {
-            int newFlag = 0;
+            int nExistHead = 0;
             string pCmd = "";
             string pCmd2 = "";
             string RptCond = "";
-            string pTables = "";
+            string pTabConnect = "";
 
             string pExpression = "";
             string pFldName = null;
             int nSumRec = 0;
 
-            int newRow = 0;
+            int nContentFlds = 0;
 
             CDItem cFldObj;
             OleDbDataReader mReader;
@@ -2299,13 +2299,13 @@ namespace CydaTix {
                 mReader = cmd.ExecuteReader();
                 if (mReader.Read())
                 {
-                    newFlag = 1;	//表示已经存在，应该为update.
+                    nExistHead = 1;	//表示已经存在，应该为update.
                 }
                 mReader.Close();
                 
-                for (newRow = 0; newRow < ContentFlds.mCol.Count; newRow++)
+                for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                 {
-                    cFldObj = (CDItem)ContentFlds.mCol[newRow];
+                    cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                     if (cFldObj.Expression != "" && cFldObj.QType >= 1)
                     {
                         RptFrom = "";
@@ -2315,7 +2315,7 @@ namespace CydaTix {
                         pFldName = cFldObj.FldName;
 
                         pExpression = cFldObj.Expression + " as " + pFldName;
-                        pTables = GetTabConnect(ref RptFrom, PaperId);
+                        pTabConnect = GetTabConnect(ref RptFrom, PaperId);
 
                         //set head condition
                         if (cFldObj.QType == 1 || cFldObj.QType == 101)
@@ -2332,7 +2332,7 @@ namespace CydaTix {
 
                         RptCond = LinkStringByLinker(RptCond, cFldObj.Cond, " and ");
 
-                        pCmd = "select distinct " + pExpression + " from " + RptFrom + " where " + pTables;
+                        pCmd = "select distinct " + pExpression + " from " + RptFrom + " where " + pTabConnect;
                         pCmd = LinkStringByLinker(pCmd, RptCond, " and ");
 
                         cmd.CommandText = pCmd;
@@ -2345,13 +2345,13 @@ namespace CydaTix {
                     }
                 }
                 
-                if (newFlag == 0)
+                if (nExistHead == 0)
                 {
                     pCmd = "INSERT INTO " + DescTab + "( RptNo,NewFlag  ";
                     pCmd2 = "  VALUES('" + RptNo + "',1";
-                    for (newRow = 0; newRow < ContentFlds.mCol.Count; newRow++)
+                    for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                     {
-                        cFldObj = (CDItem)ContentFlds.mCol[newRow];
+                        cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                         if (cFldObj.Expression != "" && cFldObj.QType >= 1 && cFldObj.flag != 0 && cFldObj.Value != "")
                         {
                             nSumRec++;
@@ -2380,9 +2380,9 @@ namespace CydaTix {
                 {
                     nSumRec = 0;
                     pCmd = "UPDATE " + DescTab + "SET  NewFlag=1 ";
-                    for (newRow = 0; newRow < ContentFlds.mCol.Count; newRow++)
+                    for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                     {
-                        cFldObj = (CDItem)ContentFlds.mCol[newRow];
+                        cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                         if (cFldObj.Expression != "" && cFldObj.QType >= 1)
                         {
                             nSumRec++;
@@ -2548,14 +2548,14 @@ namespace CydaTix {
             string pCmd = "";
             CDItem cFldObj;
             int nContentIds = 0;
-            int newFldObj = 0;
+            int nContentFlds = 0;
             try
             {
                 pCmd = "UPDATE " + DetlTab + "  SET  ";
                 nContentIds = 0;
-                for (newFldObj = 0; newFldObj < ContentFlds.mCol.Count; newFldObj++)
+                for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                 {
-                    cFldObj = (CDItem)ContentFlds.mCol[newFldObj];
+                    cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                     if (cFldObj.flag != 0 && cFldObj.PType != 1)
                     {
                         if (cFldObj.PType != 0 || cFldObj.QType != 2 && cFldObj.QType != 102)
@@ -2987,7 +2987,7 @@ namespace CydaTix {
         {
             string pCmd = "";
             int nRecNo = 0;
-            int nCho = 0;
+            int nContentFlds = 0;
             CDItem cFldObj;
             OleDbDataAdapter mAdapter = new OleDbDataAdapter();
             DataSet mDataSet = new DataSet();
@@ -2995,9 +2995,9 @@ namespace CydaTix {
             {
                 pCmd = "Update " + TabName + " Set ";
                 nRecNo = 0;
-                for (nCho = 0; nCho < ContentFlds.mCol.Count; nCho++)
+                for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                 {
-                    cFldObj = (CDItem)ContentFlds.mCol[nCho];
+                    cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                     if (cFldObj.QType == -100)
                     {
                         nRecNo++;
@@ -3020,9 +3020,9 @@ namespace CydaTix {
                 
                 nRecNo = 0;
                 pCmd = "select distinct PaperId  ";
-                for (nCho = 0; nCho < ContentFlds.mCol.Count; nCho++)
+                for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                 {
-                    cFldObj = (CDItem)ContentFlds.mCol[nCho];
+                    cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                     if (cFldObj.QType == -101)
                     {
                         nRecNo++;
@@ -3041,9 +3041,9 @@ namespace CydaTix {
                     {
                         nRecNo = 0;
                         pCmd = "Update " + TabName + " Set ";
-                        for (nCho = 0; nCho < ContentFlds.mCol.Count; nCho++)
+                        for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                         {
-                            cFldObj = (CDItem)ContentFlds.mCol[nCho];
+                            cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                             if (cFldObj.QType == -101)
                             {
                                 nRecNo++;
@@ -3096,9 +3096,9 @@ namespace CydaTix {
                 nRecNo = 0;
                 pCmd = "select   ";
 
-                for (nCho = 0; nCho < ContentFlds.mCol.Count; nCho++)
+                for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                 {
-                    cFldObj = (CDItem)ContentFlds.mCol[nCho];
+                    cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                     if (cFldObj.QType == -103)
                     {
                         nRecNo++;
@@ -3123,9 +3123,9 @@ namespace CydaTix {
                     {
                         nRecNo = 0;
                         pCmd = "Update " + TabName + " Set ";
-                        for (nCho = 0; nCho < ContentFlds.mCol.Count; nCho++)
+                        for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                         {
-                            cFldObj = (CDItem)ContentFlds.mCol[nCho];
+                            cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                             if (cFldObj.QType == -103)
                             {
                                 nRecNo++;
@@ -3186,8 +3186,8 @@ namespace CydaTix {
         int GetRptHeadFldInfo(string FldId, string Expression)
         {
             string pCmd = "";
-            string RowSign = "";
-            string ColumnSign = "";
+            string pTankFld = "";
+            string pTankPrefix = "";
             string pTables = "";
             string pTabs = "";
             string FldList = "";
@@ -3233,10 +3233,10 @@ namespace CydaTix {
 
                 for (i = 0; i < GxTankList.Count; i++)
                 {
-                    RowSign = GxTankList[i].ToString();
-                    ColumnSign = RowSign.Substring(0, RowSign.IndexOf(".") + 1);
+                    pTankFld = GxTankList[i].ToString();
+                    pTankPrefix = pTankFld.Substring(0, pTankFld.IndexOf(".") + 1);
 
-                    if (Expression.IndexOf(ColumnSign) >= 0)
+                    if (Expression.IndexOf(pTankPrefix) >= 0)
                     {
                         GxFld.Add(GxTankList[i].ToString());
                     }
@@ -3244,10 +3244,10 @@ namespace CydaTix {
 
                 for (i = 0; i < DevTankList.Count; i++)
                 {
-                    RowSign = DevTankList[i].ToString();
-                    ColumnSign = RowSign.Substring(0, RowSign.IndexOf(".") + 1);
+                    pTankFld = DevTankList[i].ToString();
+                    pTankPrefix = pTankFld.Substring(0, pTankFld.IndexOf(".") + 1);
 
-                    if (Expression.IndexOf(ColumnSign) >= 0)
+                    if (Expression.IndexOf(pTankPrefix) >= 0)
                     {
                         DevFld.Add(DevTankList[i].ToString());
                     }
@@ -3518,10 +3518,10 @@ namespace CydaTix {
         int QueryPartPlanData(CPart cPartObj)
         {
             string pCmd = "";
-            string pTables = "";
+            string pTabConnect = "";
             double fFld = 0;
 
-            int nCho = 0;
+            int nContentFlds = 0;
             int nCount = 0;
 
             CDItem cFldObj;
@@ -3532,8 +3532,8 @@ namespace CydaTix {
 
             try
             {
-                pTables = LinkStringByLinker(m_sTabConnectByComponent, pCmd, " and ");
-                pCmd = "select  " + m_sItemReportFldsByComponent + " from " + m_sRptFromByComponent + " where " + pTables;
+                pTabConnect = LinkStringByLinker(m_sTabConnectByComponent, pCmd, " and ");
+                pCmd = "select  " + m_sItemReportFldsByComponent + " from " + m_sRptFromByComponent + " where " + pTabConnect;
                 if (nExistSumInfo == 1)
                 {
                     pCmd = LinkStringByLinker(pCmd, m_sRptGroupFldsByComponent, " Group By ");
@@ -3545,9 +3545,9 @@ namespace CydaTix {
                 foreach (DataRow mRow in mDataSet.Tables["ReportData"].Rows)
                 {
                     nCount = 0;
-                    for (nCho = 0; nCho < ContentFlds.mCol.Count; nCho++)
+                    for (nContentFlds = 0; nContentFlds < ContentFlds.mCol.Count; nContentFlds++)
                     {
-                        cFldObj = (CDItem)ContentFlds.mCol[nCho];
+                        cFldObj = (CDItem)ContentFlds.mCol[nContentFlds];
                         if (cFldObj.flag != 0 && cFldObj.nSumByComponent == 1)
                         {
                             if (mRow.IsNull(cFldObj.FldName))
@@ -3652,12 +3652,12 @@ namespace CydaTix {
             string pCmd2 = "";
             
             int nChildNo = 0;
-            int nGroupWeight = 0;
+            int nGroupRowNo = 0;
             int nIsColCond = 0;
             int nComponentFld = 0;
             double pComponentValue = 0;
             string SortColAfter = "";
-            int InterialPartType = 0;
+            int nItemType = 0;
 
             CDItem cFldObj;
             
@@ -3702,7 +3702,7 @@ namespace CydaTix {
                 foreach (DataRow mRow in mDataSet.Tables["ReportData"].Rows)
                 {
                     ChildId = mRow["ChildId"].ToString();
-                    InterialPartType = int.Parse(mRow["InterialPartType"].ToString());
+                    nItemType = int.Parse(mRow["InterialPartType"].ToString());
                     
                     if ((ChildIdx != ChildId) || (RptType == 12))
                     {
@@ -3717,7 +3717,7 @@ namespace CydaTix {
                     }
                     else
                     {
-                        nChildNo = nGroupWeight;
+                        nChildNo = nGroupRowNo;
                         pChild = "";
                     }
                     mRowNo++;
@@ -3726,7 +3726,7 @@ namespace CydaTix {
 
                     if ((ChildIdx != ChildId) || (RptType == 12))
                     {
-                        nGroupWeight = mRowNo;
+                        nGroupRowNo = mRowNo;
                         nIsColCond = 0;
                         nComponentFld = 0;
                         nContentFlds = 0;
@@ -3910,7 +3910,7 @@ namespace CydaTix {
                     cmd.ExecuteNonQuery();
                     ChildIdx = ChildId;
 
-                    if (InterialPartType != 3)
+                    if (nItemType != 3)
                     {
                         LayerLayerExpandChild(ChildId, RptNo, RptCond, TypeId, TabName, sPath + ChildId);
                     }
