@@ -171,16 +171,14 @@ namespace CydaTix
 		/// </summary>
 		public string GetValue(string Name)
 		{
-			string szValue="";
 			foreach(CDItem item in mCol)
 			{
 				if(item.FldName==Name && item.flag==1)
 				{
-					szValue=item.Value;
-					return szValue;
+					return item.Value;
 				}
 			}
-			return szValue;
+			return "";
 		}
 
 		/// <summary>
@@ -188,16 +186,14 @@ namespace CydaTix
 		/// </summary>
 		public string GetColName(string Expression)
 		{
-			string szColName="";
 			foreach(CDItem item in mCol)
 			{
 				if(item.Expression==Expression)
 				{
-					szColName=item.FldName;
-					return szColName;
+					return item.FldName;
 				}
 			}
-			return szColName;
+			return "";
 		}
 
 		public CDItem GetFldItem(string FldId)

@@ -35,8 +35,7 @@ namespace CydaTix
 		//2003.12.15 新增,此函数用于得到此属性的拆分项个数,如果没有拆分项则返回0.
 		public int GetSplitItemCount()
 		{
-			int ret=mFldSplits.Count;
-			return ret;
+			return mFldSplits.Count;
 		}
 
 		//2003.12.15 新增,此函数用于对相应属性值按定义好的属性拆分表处理后得到属性的材料规格值

@@ -917,7 +917,6 @@ namespace CydaTix {
 
                     nOrderFld = int.Parse(mReader["OrderFld"].ToString());
                     nSortOrder = int.Parse(mReader["SortOrder"].ToString());
-                    int valueIgnore = int.Parse(mReader["GroupFld"].ToString());
 
                     if (RptType == 8)
                     {
@@ -1182,9 +1181,7 @@ namespace CydaTix {
                 	m_nIsLayerLayerExpand=0;
                 }
                 
-                int ires = 0;
-                ires=GenDesignBom(mProdId,PaperId,1);
-                if(ires==0)
+                if(GenDesignBom(mProdId,PaperId,1)==0)
                 {
                     return 0;
                 }
@@ -3781,7 +3778,7 @@ namespace CydaTix {
                                     if (cFldObj.nSumByComponent == 1)
                                     {
                                         pComponentValue = GetPartPlanAttr(ChildId, nComponentFld);
-                                        pCmd2 = pCmd2 + "," + (pComponentValue).ToString();
+                                        pCmd2 = pCmd2 + "," + pComponentValue;
                                         if (cFldObj.QType > 100)
                                         {
                                             ContentFlds.SetSGValueD(cFldObj.FldName, pComponentValue);
@@ -4205,12 +4202,12 @@ namespace CydaTix {
             int ret = 0;
             try
             {
-                if (File.Exists(ReportInterfaceFile) == true)
+                if (File.Exists(ReportInterfaceFile))
                 {	//ReportInterfaceFile already exist,so delete
                     File.Delete(ReportInterfaceFile);
                 }
 
-                if (File.Exists(ReportDataFile) == true)
+                if (File.Exists(ReportDataFile))
                 {
                     File.Delete(ReportDataFile);
                 }
